@@ -1,0 +1,20 @@
+// Stand-in for EasyButtons (the [Button] attribute that shows a method as an Inspector button).
+using System;
+
+namespace EasyButtons
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class ButtonAttribute : Attribute
+    {
+        public ButtonAttribute()
+        {
+        }
+
+        public ButtonAttribute(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+    }
+}
