@@ -98,6 +98,22 @@ namespace Assets.Code.ProceduralStructures
                 _attractorKillDistance = 0.4f;
             }
 
+            /// <summary>
+            /// Scatters the attractors uniformly inside the bounds.
+            /// </summary>
+            protected override void GenerateAttractors()
+            {
+                _attractors.Clear();
+                for (int i = 0; i < _numAttractors; i++)
+                {
+                    Vector3 position = new Vector3(
+                        UnityEngine.Random.Range(_bounds.min.x, _bounds.max.x),
+                        UnityEngine.Random.Range(_bounds.min.y, _bounds.max.y),
+                        UnityEngine.Random.Range(_bounds.min.z, _bounds.max.z));
+                    _attractors.Add(new SCAttractor(position, _attractorInfluenceDistance));
+                }
+            }
+
             protected override void GenerateInitialNodes()
             {
                 _nodes.Clear();

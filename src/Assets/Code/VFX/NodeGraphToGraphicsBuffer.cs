@@ -33,11 +33,11 @@ namespace Assets.Code.VFX
             float normalizedGrowthMin,
             float normalizedGrowthMax)
         {
-            var nodes = ProceduralBranchVfxConnectionBuilder.BuildConnections(
-                graph,
+            var nodes = ProceduralBranchVfxConnectionBuilder.BuildConnectionData(
+                ToVfxGraphData(graph),
                 normalizedGrowthMin,
                 normalizedGrowthMax,
-                SamplingSettings);
+                SamplingSettings).ConvertAll(VFXNodeConnection.FromData);
             LastConnectionCount = nodes.Count;
             return CreateGraphicsBuffer(nodes);
         }
@@ -53,6 +53,46 @@ namespace Assets.Code.VFX
                 buffer.SetData(nodes);
             }
             return buffer;
+        }
+
+        /// <summary>
+        /// Bakes a copy of the graph, so the caller's graph is left as it is, and gives each edge
+        /// its end node's step and colour. Null gives null, which the sampler treats as empty.
+        /// </summary>
+        private static ProceduralBranchVfxGraphData ToVfxGraphData(ProceduralBranchGraph graph)
+        {
+            ProceduralBranchGraph baked = ProceduralStructureCloneUtility.CloneBranchGraph(graph);
+            if (baked == null)
+            {
+                return null;
+            }
+
+            ProceduralStructureBaker.BakeBranchGraph(baked);
+            var data = new ProceduralBranchVfxGraphData();
+            foreach (ProceduralBranchNode node in baked.Nodes)
+            {
+                data.Nodes.Add(new ProceduralBranchVfxNodeData
+                {
+                    Position = new Float3(node.Position.x, node.Position.y, node.Position.z),
+                    GenerationStep = node.GenerationStep,
+                    StructuralRadius = node.StructuralRadius,
+                    SubtreeMass = node.SubtreeMass
+                });
+            }
+
+            foreach (ProceduralBranchEdge edge in baked.Edges)
+            {
+                ProceduralBranchNode end = baked.Nodes[edge.EndNodeIndex];
+                data.Edges.Add(new ProceduralBranchVfxEdgeData
+                {
+                    StartNodeIndex = edge.StartNodeIndex,
+                    EndNodeIndex = edge.EndNodeIndex,
+                    GenerationStep = end.GenerationStep,
+                    Color = new Float4(end.Color.r, end.Color.g, end.Color.b, end.Color.a)
+                });
+            }
+
+            return data;
         }
     }
 }

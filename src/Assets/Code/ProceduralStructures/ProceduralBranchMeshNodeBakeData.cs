@@ -1,0 +1,7 @@
+namespace Assets.Code.ProceduralStructures
+{
+    public struct ProceduralBranchMeshNodeBakeData
+    {
+        public ProceduralBranchNodeTopologyKind TopologyKind;
+    }
+}
