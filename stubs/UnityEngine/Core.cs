@@ -183,12 +183,14 @@ namespace UnityEngine
                 child.gameObject.DestroyInternal();
             }
 
-            foreach (Component component in Components.ToArray())
+            // The Transform (component 0) stays listed, since the others and SetParent still reach it.
+            foreach (Component component in Components.Skip(1).Reverse().ToArray())
             {
                 component.DestroyInternal();
             }
 
             transform.SetParent(null);
+            transform._destroyed = true;
             All.Remove(this);
             _destroyed = true;
         }

@@ -99,6 +99,23 @@ namespace Assets.Code.ProceduralStructures
         [Button]
         public void ExportCollapsedShaderGrowthMeshAsset()
         {
+#if UNITY_EDITOR
+            if (!TryGetGraph(out ProceduralBranchGraph graph))
+            {
+                Debug.LogWarning($"{name}: no graph to export a collapsed shader growth mesh from.");
+                return;
+            }
+
+            var mesh = new Mesh { name = "CollapsedShaderGrowthBranchMesh" };
+            (_meshGenerator ??= new ProceduralBranchMeshGenerator()).GenerateCollapsedShaderGrowthMesh(
+                mesh,
+                graph,
+                _radialSegments,
+                _collapsedShaderGrowthBoundsPadding);
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(_collapsedShaderGrowthMeshAssetPath));
+            UnityEditor.AssetDatabase.CreateAsset(mesh, _collapsedShaderGrowthMeshAssetPath);
+            UnityEditor.AssetDatabase.SaveAssets();
+#endif
         }
 
         private void GenerateMesh(bool collapsedShaderGrowthMesh)
@@ -166,6 +183,12 @@ namespace Assets.Code.ProceduralStructures
 
         private void Update()
         {
+            if (_refreshQueued)
+            {
+                _refreshQueued = false;
+                GenerateMesh();
+            }
+
             if (_generateCollapsedShaderGrowthMesh || !_animateGrowth || !TryGetGraph(out ProceduralBranchGraph graph))
             {
                 return;
@@ -269,7 +292,7 @@ namespace Assets.Code.ProceduralStructures
 
         private void QueueRefresh()
         {
-            // This only sets a flag. The queued refresh is not consumed anywhere shown here.
+            // This only sets a flag. The next Update clears it and regenerates the mesh.
             if (!isActiveAndEnabled || _refreshQueued)
             {
                 return;

@@ -118,6 +118,15 @@ namespace Assets.Code.ProceduralStructures
 
         private void OnDisable() => Release();
 
+        private void Update()
+        {
+            if (_refreshQueued)
+            {
+                _refreshQueued = false;
+                Refresh();
+            }
+        }
+
         private bool TryGetGraph(out ProceduralBranchGraph graph)
         {
             // With no source assigned, the first component on this GameObject that implements the
@@ -162,8 +171,8 @@ namespace Assets.Code.ProceduralStructures
         private void OnValidate() => QueueRefresh();
 
         /// <summary>
-        /// This only sets a flag; nothing in this class reads or clears it, so OnValidate does not
-        /// itself refresh the effect.
+        /// This only sets a flag; the next Update clears it and refreshes the effect, so OnValidate
+        /// does not itself refresh the effect.
         /// </summary>
         private void QueueRefresh()
         {

@@ -32,11 +32,63 @@ namespace Assets.Code.ProceduralStructures
         [Button]
         public void SaveToAssignedOrCreateAsset()
         {
+            if (_targetAsset == null)
+            {
+                SaveToNewAsset();
+                return;
+            }
+
+            if (!TryGetGraphCopy(out ProceduralBranchGraph graph))
+            {
+                return;
+            }
+
+            _targetAsset.BranchGraph = graph;
+#if UNITY_EDITOR
+            UnityEditor.EditorUtility.SetDirty(_targetAsset);
+            UnityEditor.AssetDatabase.SaveAssets();
+#endif
         }
 
         [Button]
         public void SaveToNewAsset()
         {
+            if (!TryGetGraphCopy(out ProceduralBranchGraph graph))
+            {
+                return;
+            }
+
+            var asset = ScriptableObject.CreateInstance<ProceduralStructureAsset>();
+            asset.BranchGraph = graph;
+#if UNITY_EDITOR
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(_newAssetPath));
+            UnityEditor.AssetDatabase.CreateAsset(asset, _newAssetPath);
+            UnityEditor.AssetDatabase.SaveAssets();
+#endif
+            _targetAsset = asset;
+        }
+
+        /// <summary>
+        /// A copy of the provider's graph, so later rebuilds by the provider leave the asset as
+        /// saved. Warns when there is no provider or no graph.
+        /// </summary>
+        private bool TryGetGraphCopy(out ProceduralBranchGraph graph)
+        {
+            graph = null;
+            if (!TryResolveProvider(out IProceduralBranchGraphProvider provider))
+            {
+                Debug.LogWarning($"{name}: no graph provider to save from.");
+                return false;
+            }
+
+            if (!provider.TryGetBranchGraph(out ProceduralBranchGraph source) || source == null)
+            {
+                Debug.LogWarning($"{name}: the graph provider has no graph to save.");
+                return false;
+            }
+
+            graph = ProceduralStructureCloneUtility.CloneBranchGraph(source);
+            return true;
         }
 
         /// <summary>
