@@ -80,6 +80,26 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
             }
         }
 
+#if UNITY_EDITOR
+        /// <summary>
+        /// Editor button that saves copies of the current nodes into a new graph asset at the save
+        /// path, replacing any asset there.
+        /// </summary>
+        [Button]
+        private void SaveGraph()
+        {
+            if (_system == null || _system.Nodes == null)
+            {
+                return;
+            }
+
+            var asset = ScriptableObject.CreateInstance<SCNodeGraphAsset>();
+            asset.Nodes = _system.Nodes.ConvertAll(node => new SCNode(node));
+            UnityEditor.AssetDatabase.CreateAsset(asset, _pathToSaveFile);
+            UnityEditor.AssetDatabase.SaveAssets();
+        }
+#endif
+
         private void Update()
         {
             if (_system == null || !_system.IsInitialized)
@@ -96,6 +116,54 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
             if (_autoSimulate)
             {
                 _system.SimulateStep();  // Simulate logic
+            }
+        }
+
+        /// <summary>
+        /// Nodes and branch lines take the gradient colour of their depth; a line is as wide as
+        /// the levels below its node times the width per iteration, over the divider, up to the
+        /// maximum thickness.
+        /// </summary>
+        private void OnDrawGizmos()
+        {
+            if (_system == null || !_system.IsInitialized || _system.Nodes == null)
+            {
+                return;
+            }
+
+            if (_drawAttractors && _system.Attractors != null)
+            {
+                Gizmos.color = Color.red;
+                foreach (var attractor in _system.Attractors)
+                {
+                    Gizmos.DrawSphere(attractor.Position, 0.1f);
+                }
+            }
+
+            foreach (var node in _system.Nodes)
+            {
+                var color = _drawGradient.Evaluate(node.Depth / (float)Mathf.Max(1, _system.MaxDepth));
+
+                if (_drawNodes)
+                {
+                    Gizmos.color = color;
+                    Gizmos.DrawSphere(node.Position, 0.05f);
+                }
+
+                if (_drawLeafs && node.ChildIndices.Count == 0)
+                {
+                    Gizmos.color = Color.green;
+                    Gizmos.DrawWireSphere(node.Position, 0.1f);
+                }
+
+#if UNITY_EDITOR
+                if (_drawBranchLines && node.ParentIndex >= 0)
+                {
+                    var width = Mathf.Min(_maxThickness, Mathf.Max(0, node.GetChildDepth()) * _lineWidthPerIteration / _thicknessDivider);
+                    UnityEditor.Handles.color = color;
+                    UnityEditor.Handles.DrawAAPolyLine(width, _system.Nodes[node.ParentIndex].Position, node.Position);
+                }
+#endif
             }
         }
     }
