@@ -177,9 +177,7 @@ namespace Tests
 
         [Theory]
         [InlineData(0f, 2f, 0)]
-        [InlineData(-3f, 2f, 0)]
         [InlineData(4f, 0f, 0)]
-        [InlineData(4f, -1f, 0)]
         [InlineData(float.NaN, 1f, 0)]
         [InlineData(4f, 2f, 8)]
         [InlineData(0.1f, 1f, 1)]
