@@ -7,12 +7,7 @@ namespace LitMotion
     public enum Ease
     {
         Linear,
-        InSine,
-        OutSine,
-        InOutSine,
-        InQuad,
-        OutQuad,
-        InOutQuad
+        InOutSine
     }
 
     public enum LoopType
@@ -79,10 +74,6 @@ namespace LitMotion
         {
             _motion = motion;
         }
-
-        public bool IsActive() => _motion != null && !_motion.done;
-
-        public void Cancel() => _motion?.Stop();
     }
 
     internal class Motion
@@ -139,12 +130,7 @@ namespace LitMotion
         {
             switch (ease)
             {
-                case Ease.InSine: return 1 - MathF.Cos(t * MathF.PI / 2);
-                case Ease.OutSine: return MathF.Sin(t * MathF.PI / 2);
                 case Ease.InOutSine: return -(MathF.Cos(MathF.PI * t) - 1) / 2;
-                case Ease.InQuad: return t * t;
-                case Ease.OutQuad: return 1 - (1 - t) * (1 - t);
-                case Ease.InOutQuad: return t < 0.5f ? 2 * t * t : 1 - (2 - 2 * t) * (2 - 2 * t) / 2;
                 default: return t;
             }
         }

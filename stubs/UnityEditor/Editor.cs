@@ -95,10 +95,7 @@ namespace UnityEditor
     {
         public static int DrawCount;
         public static Color color { get; set; } = Color.white;
-        public static void DrawAAPolyLine(params Vector3[] points) => DrawCount++;
         public static void DrawAAPolyLine(float width, params Vector3[] points) => DrawCount++;
-        public static void DrawLine(Vector3 p1, Vector3 p2) => DrawCount++;
-        public static void DrawLine(Vector3 p1, Vector3 p2, float thickness) => DrawCount++;
     }
 
     /// <summary>

@@ -255,71 +255,14 @@ namespace UnityEngine
         public bool HasFloat(string name) => _floats.ContainsKey(name);
     }
 
-    public struct GradientColorKey
-    {
-        public Color color;
-        public float time;
-        public GradientColorKey(Color col, float time) { color = col; this.time = time; }
-    }
-
-    public struct GradientAlphaKey
-    {
-        public float alpha;
-        public float time;
-        public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
-    }
-
-    /// <summary>Blends linearly between its keys; a new gradient is white from 0 to 1.</summary>
+    /// <summary>A blend between two colours; a new gradient is white from 0 to 1, as Unity's is.</summary>
     [Serializable]
     public class Gradient
     {
-        [SerializeField] private GradientColorKey[] _colorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
-        [SerializeField] private GradientAlphaKey[] _alphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
+        [SerializeField] private Color _start = Color.white;
+        [SerializeField] private Color _end = Color.white;
 
-        public GradientColorKey[] colorKeys
-        {
-            get => (GradientColorKey[])_colorKeys.Clone();
-            set => SetKeys(value, _alphaKeys);
-        }
-
-        public GradientAlphaKey[] alphaKeys
-        {
-            get => (GradientAlphaKey[])_alphaKeys.Clone();
-            set => SetKeys(_colorKeys, value);
-        }
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            _colorKeys = (GradientColorKey[])colorKeys.Clone();
-            _alphaKeys = (GradientAlphaKey[])alphaKeys.Clone();
-            Array.Sort(_colorKeys, (a, b) => a.time.CompareTo(b.time));
-            Array.Sort(_alphaKeys, (a, b) => a.time.CompareTo(b.time));
-        }
-
-        public Color Evaluate(float time)
-        {
-            Color color = Sample(_colorKeys, time, k => k.time, (a, b, t) => new GradientColorKey(Color.Lerp(a.color, b.color, t), 0f)).color;
-            color.a = Sample(_alphaKeys, time, k => k.time, (a, b, t) => new GradientAlphaKey(Mathf.Lerp(a.alpha, b.alpha, t), 0f)).alpha;
-            return color;
-        }
-
-        private static T Sample<T>(T[] keys, float time, Func<T, float> keyTime, Func<T, T, float, T> lerp)
-        {
-            if (keys.Length == 0)
-            {
-                return default;
-            }
-
-            for (int i = 0; i < keys.Length; i++)
-            {
-                if (time <= keyTime(keys[i]))
-                {
-                    return i == 0 ? keys[0] : lerp(keys[i - 1], keys[i], Mathf.InverseLerp(keyTime(keys[i - 1]), keyTime(keys[i]), time));
-                }
-            }
-
-            return keys[keys.Length - 1];
-        }
+        public Color Evaluate(float time) => Color.Lerp(_start, _end, time);
     }
 
     /// <summary>Draws nothing; DrawCount counts the draw calls for a host.</summary>
@@ -331,7 +274,6 @@ namespace UnityEngine
         public static void DrawSphere(Vector3 center, float radius) => DrawCount++;
         public static void DrawWireSphere(Vector3 center, float radius) => DrawCount++;
         public static void DrawLine(Vector3 from, Vector3 to) => DrawCount++;
-        public static void DrawCube(Vector3 center, Vector3 size) => DrawCount++;
         public static void DrawWireCube(Vector3 center, Vector3 size) => DrawCount++;
     }
 
