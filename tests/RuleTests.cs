@@ -7,6 +7,10 @@ using ProceduralStructures.Core;
 using UnityEngine;
 using Xunit;
 
+// The scenes share the engine's static state (the scene, time, the current folder), so tests run
+// one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     public class BakeRuleTests
