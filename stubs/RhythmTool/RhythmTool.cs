@@ -262,12 +262,10 @@ namespace RhythmTool
     public static class TrackDrawer
     {
         public static int DrawCalls;
-        public static Track LastTrack;
 
         public static void Draw(Track track, Rect rect, float start, float end)
         {
             DrawCalls++;
-            LastTrack = track;
         }
     }
 }

@@ -77,11 +77,6 @@ namespace UnityEngine.Rendering
         public override string ToString() => $"{value} ({overrideState})";
     }
 
-    public class BoolParameter : VolumeParameter<bool>
-    {
-        public BoolParameter(bool value, bool overrideState = false) : base(value, overrideState) { }
-    }
-
     public class FloatParameter : VolumeParameter<float>
     {
         public FloatParameter(float value, bool overrideState = false) : base(value, overrideState) { }
@@ -169,8 +164,6 @@ namespace UnityEngine.Rendering
             isDirty = true;
             return component;
         }
-
-        public bool Has<T>() where T : VolumeComponent => Has(typeof(T));
 
         public bool Has(Type type) => components.Exists(c => c.GetType() == type);
 

@@ -42,7 +42,6 @@ namespace UnityEngine.VFX
         public bool HasFloat(string name) => _declared.Contains(Key<float>(name));
         public bool HasInt(string name) => _declared.Contains(Key<int>(name));
         public bool HasVector4(string name) => _declared.Contains(Key<Vector4>(name));
-        public bool HasGraphicsBuffer(string name) => _declared.Contains(Key<GraphicsBuffer>(name));
 
         public void SetFloat(string name, float f) => _values[Key<float>(name)] = f;
         public void SetInt(string name, int i) => _values[Key<int>(name)] = i;
