@@ -5,8 +5,8 @@ using UnityEngine.Rendering;
 namespace Code.General
 {
     /// <summary>
-    /// Plays one glitch pulse every time the object is enabled: intensity rises to MaxIntensity
-    /// over one second and falls back over the next.
+    /// Plays one glitch pulse, in its own Direction and Speed, every time the object is enabled:
+    /// intensity rises to MaxIntensity over one second and falls back over the next.
     /// </summary>
     class DirectionalGlitchTransition : MonoBehaviour
     {
@@ -26,6 +26,8 @@ namespace Code.General
 
         void OnEnable()
         {
+            _glitchComponent.direction.value = Direction;
+            _glitchComponent.speed.value = Speed;
             LMotion.Create(0.0f, 1.0f, 1.0f)
                 .WithEase(Ease.InOutSine)
                 .WithLoops(2, LoopType.Yoyo)

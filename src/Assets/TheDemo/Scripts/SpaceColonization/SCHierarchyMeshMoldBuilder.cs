@@ -42,7 +42,7 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
                 var mesh = meshFilter.sharedMesh;
                 for (var i = 0; i < _numAttractors; i++)
                 {
-                    var point = GetRandomPointOnMeshSurface(meshFilter.mesh, meshFilter.gameObject.transform);
+                    var point = GetRandomPointOnMeshSurface(mesh, meshFilter.gameObject.transform);
                     _attractors.Add(new SCAttractor(point, _attractorInfluenceDistance));
                 }
             }
@@ -57,8 +57,20 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
 
             _nodes.Clear();
 
-            // Each start transform becomes a root at depth 0. The random-surface count is not used
-            // here.
+            // With no start transforms, the roots go on the bottom of random meshes of the hierarchy.
+            if (_startNodes == null || _startNodes.Length == 0)
+            {
+                var meshFilters = _hierarchyRoot.GetComponentsInChildren<MeshFilter>();
+                for (var i = 0; i < _numInitialNodes; i++)
+                {
+                    var meshFilter = meshFilters[Random.Range(0, meshFilters.Length)];
+                    _nodes.Add(new SCNode(GetRandomPointOnMeshSurface(meshFilter.sharedMesh, meshFilter.transform, true), -1, -1));
+                }
+
+                return;
+            }
+
+            // Each start transform becomes a root at depth 0.
             foreach (var node in _startNodes)
             {
                 _nodes.Add(new SCNode(node.position, -1, -1));    
@@ -67,9 +79,10 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
         
         /// <summary>
         /// The scale is applied in local space before the transform. Normalised random weights keep
-        /// the point inside the triangle, but the spread is not uniform.
+        /// the point inside the triangle, but the spread is not uniform. On the bottom, the height is
+        /// set as SCMeshMoldBuilder sets its seeds'.
         /// </summary>
-        private Vector3 GetRandomPointOnMeshSurface(Mesh mesh, Transform meshTransform) 
+        private Vector3 GetRandomPointOnMeshSurface(Mesh mesh, Transform meshTransform, bool onBottom = false) 
         {
             int[] triangles = mesh.triangles;
             Vector3[] vertices = mesh.vertices;
@@ -91,6 +104,10 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
             rand /= (rand.x + rand.y + rand.z); 
 
             Vector3 localPoint = tri[0] * rand.x + tri[1] * rand.y + tri[2] * rand.z; 
+            if (onBottom)
+            {
+                localPoint.y = (mesh.bounds.min.y + mesh.bounds.size.y * _bottomHeightTreshold) * _meshSizeMultiplier;
+            }
 
             return meshTransform.TransformPoint(localPoint); 
         }

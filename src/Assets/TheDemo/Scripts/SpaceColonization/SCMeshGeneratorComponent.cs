@@ -47,8 +47,8 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
         [Button]
         private void GenerateMesh()
         {
-            // Without a colonizer nothing is built, even when the graph would come from the asset.
-            if (_colonizer == null)
+            // The colonizer is needed only when the nodes come from it.
+            if (!_loadGraphFromAsset && _colonizer == null)
             {
                 return;
             }

@@ -51,8 +51,8 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
 
         /// <summary>
         /// Takes the XZ of a random surface point and sets Y to a fixed fraction of the mesh
-        /// height. For example, min -1, height 4 and threshold 0.1 give y = -0.6, which is not
-        /// multiplied by the size multiplier.
+        /// height, scaled with the mesh. For example, min -1, height 4, threshold 0.1 and multiplier 1
+        /// give y = -0.6.
         /// </summary>
         private Vector3 GetRandomPointOnMeshSurfaceBottom()
         {
@@ -75,7 +75,7 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
             var rand = new Vector3(UnityEngine.Random.value, UnityEngine.Random.value, UnityEngine.Random.value); 
             rand /= (rand.x + rand.y + rand.z); 
 
-            var height = _mesh.bounds.min.y + _mesh.bounds.size.y * _bottomHeightTreshold;
+            var height = (_mesh.bounds.min.y + _mesh.bounds.size.y * _bottomHeightTreshold) * _meshSizeMultiplier;
             Vector3 localPoint = new Vector3(
                 tri[0].x * rand.x + tri[1].x * rand.y + tri[2].x * rand.z,
                 height, 
