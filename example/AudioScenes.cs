@@ -34,7 +34,8 @@ namespace Example
             bool AllInFrameSpan, List<(float Song, float Onset)> BassHitsFired, List<float> Resets, float SeekFrom, float SeekTo,
             int FiredOnSeekFrame, List<float> SongEnds, int Frames, int DrawCalls);
 
-        public record GlitchRun(List<(int Frame, float Intensity, Vector2 Direction, float Speed)> Pushed, float MaxIntensity, List<(float Time, float Intensity)> Pulse);
+        public record GlitchRun(List<(int Frame, float Intensity, Vector2 Direction, float Speed)> Pushed, float MaxIntensity, List<(float Time, float Intensity)> Pulse,
+            Vector2 PulseDirection, float PulseSpeed);
 
         public record BakerRun(ComputeShader Shader, RenderTexture Input, RenderTexture Target, ComputeBuffer Buffer, List<Vector3> Positions, (int kernel, int x, int y, int z) Dispatch, int Dispatches, int Copies);
 
@@ -289,7 +290,8 @@ namespace Example
 
         /// <summary>
         /// One volume's glitch gets SetDirectionalGlitchValues' values for two frames, then an edit;
-        /// another's gets DirectionalGlitchTransition's pulse, sampled every eighth of a second.
+        /// another's gets DirectionalGlitchTransition's pulse, with a direction and speed of its own,
+        /// sampled every eighth of a second.
         /// </summary>
         public static GlitchRun SetupGlitch()
         {
@@ -310,7 +312,7 @@ namespace Example
             // The transition class is internal, so it is added by type, as a loaded scene does.
             Volume volume = GlitchVolume("Glitch Transition", active: false);
             Type type = typeof(DirectionalGlitch).Assembly.GetType("Code.General.DirectionalGlitchTransition");
-            Component transition = Host.Set(volume.gameObject.AddComponent(type), "Volume", volume, "MaxIntensity", 8f);
+            Component transition = Host.Set(volume.gameObject.AddComponent(type), "Volume", volume, "MaxIntensity", 8f, "Direction", new Vector2(-1f, 0.5f), "Speed", 3f);
             volume.gameObject.SetActive(true);
             volume.profile.TryGet(out DirectionalGlitch glitch);
             var pulse = new List<(float, float)> { (0f, glitch.intensity.value) };
@@ -320,7 +322,7 @@ namespace Example
                 pulse.Add((frame * 0.125f, glitch.intensity.value));
             }
 
-            return new GlitchRun(pushes, Host.Get<float>(transition, "MaxIntensity"), pulse);
+            return new GlitchRun(pushes, Host.Get<float>(transition, "MaxIntensity"), pulse, glitch.direction.value, glitch.speed.value);
         }
 
         private static Volume GlitchVolume(string name, bool active = true)
@@ -341,6 +343,7 @@ namespace Example
                 Console.WriteLine($"values, frame {frame}{(frame == 3 ? " (Intensity edited to 6)" : "")}: intensity {intensity:F2}, direction ({direction.x:F2}, {direction.y:F2}), speed {speed:F2}");
             }
 
+            Console.WriteLine($"transition, Direction (-1.00, 0.50), Speed 3.00: glitch direction ({run.PulseDirection.x:F2}, {run.PulseDirection.y:F2}), speed {run.PulseSpeed:F2}");
             Console.WriteLine($"transition, MaxIntensity {run.MaxIntensity:F2}: " + string.Join(", ", run.Pulse.Where((_, i) => i % 2 == 0).Select(p => $"{p.Time:F2} s {p.Intensity:F2}")));
             (float time, float peak) = run.Pulse.OrderByDescending(p => p.Intensity).First();
             Console.WriteLine($"peak {peak:F2} at {time:F2} s, end {run.Pulse[^1].Intensity:F2}");

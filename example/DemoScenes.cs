@@ -21,7 +21,7 @@ namespace Example
     /// </summary>
     public static class DemoScenes
     {
-        public static readonly string[] ScKinds = { "tree", "vines", "vines-roots", "vines-spherical", "mesh-mold", "hierarchy-mold" };
+        public static readonly string[] ScKinds = { "tree", "vines", "vines-roots", "vines-spherical", "mesh-mold", "hierarchy-mold", "hierarchy-mold-random" };
 
         public sealed record ScRun(SpaceColonizationBehaviour Behaviour, SpaceColonizationSystem System, int StartNodes, int StartAttractors,
             int AutoNodes, int Attractors, SCSimulationResult Stop, ProceduralBranchGraph Graph, int Spheres, int Lines, string SavedPath, SCNodeGraphAsset Saved);
@@ -88,6 +88,13 @@ namespace Example
                     Console.WriteLine($"closest node to a remaining attractor: {nearest:F2}");
                 }
 
+                if (kind.Contains("mold"))
+                {
+                    (bool onBottom, bool shared) = CheckMold(run);
+                    Console.WriteLine($"seed heights: {string.Join(" ", system.Nodes.Take(run.StartNodes).Select(n => n.Position.y.ToString("F2")))}, " +
+                        $"bottom bands: {string.Join(", ", BottomBands(system).Select(b => $"{b.Min:F2}..{b.Max:F2}"))}, all seeds in a band: {onBottom}, mold meshes unchanged: {shared}");
+                }
+
                 Console.WriteLine($"branch graph: {run.Graph.Nodes.Count} nodes, {run.Graph.Edges.Count} edges");
                 Console.WriteLine($"gizmo spheres: {run.Spheres} (attractors + nodes + leaves = {run.Attractors + system.Nodes.Count + leaves}), branch lines: {run.Lines}");
                 string[] lines = File.ReadAllLines(run.SavedPath);
@@ -105,24 +112,57 @@ namespace Example
                 "vines" => Host.Set<SpaceColonizationSystem>(new SCGroundVinesBuilder(), "_numAttractors", 50, "_bounds", slab, "_treeRootPosition", Vector3.zero),
                 "vines-roots" => Host.Set<SpaceColonizationSystem>(new SCGroundVinesBuilder(), "_numAttractors", 50, "_bounds", slab, "_numberOfRootNodes", 3),
                 "vines-spherical" => Host.Set<SpaceColonizationSystem>(new SCGroundVinesBuilderSpherical(), "_numAttractors", 50, "_radius", 3f, "_numberOfRootNodes", 2),
-                "mesh-mold" => Host.Set<SpaceColonizationSystem>(new SCMeshMoldBuilder(), "_mesh", Box(3f), "_numAttractors", 50, "_numInitialNodes", 2),
+                "mesh-mold" => Host.Set<SpaceColonizationSystem>(new SCMeshMoldBuilder(), "_mesh", Box(3f), "_numAttractors", 50, "_numInitialNodes", 2,
+                    "_meshSizeMultiplier", 1.5f, "_bottomHeightTreshold", 0.2f),
                 "hierarchy-mold" => Host.Set<SpaceColonizationSystem>(new SCHierarchyMeshMoldBuilder(), "_hierarchyRoot", Mold(), "_numAttractors", 40,
                     "_startNodes", new[] { Place("Start A", new Vector3(0f, -1f, 0f)), Place("Start B", new Vector3(1f, 2f, 0f)) }),
+                "hierarchy-mold-random" => Host.Set<SpaceColonizationSystem>(new SCHierarchyMeshMoldBuilder(), "_hierarchyRoot", Mold(), "_numAttractors", 40),
                 _ => throw new ArgumentException("Unknown system: " + kind),
             };
             return Host.Set(system, "_isOpenSystem", true, "_attractorKillDistance", 0.5f, "_attractorInfluenceDistance", 2f, "_nodeStep", 0.2f, "_maxNodeCount", 150);
         }
 
         /// <summary>
-        /// Two blocks of MeshFilters under one root, the second stacked on the first and turned.
+        /// For a mold system: whether every seed lies in a bottom band of the mold, and whether the
+        /// mold's MeshFilters still share the one mesh they were given.
+        /// </summary>
+        public static (bool SeedsOnBottom, bool MeshesShared) CheckMold(ScRun run)
+        {
+            List<(float Min, float Max)> bands = BottomBands(run.System);
+            bool onBottom = run.System.Nodes.Take(run.StartNodes).All(n => bands.Any(b => n.Position.y > b.Min - 1e-4f && n.Position.y < b.Max + 1e-4f));
+            return (onBottom, run.System is SCMeshMoldBuilder || MoldFilters(run.System).All(f => ReferenceEquals(f.sharedMesh, MoldMesh)));
+        }
+
+        /// <summary>
+        /// World heights of each mold mesh's bottom band: from its bounds' min to the threshold of
+        /// its height, scaled (the mold's blocks are turned about y only).
+        /// </summary>
+        public static List<(float Min, float Max)> BottomBands(SpaceColonizationSystem system)
+        {
+            float scale = Host.Get<float>(system, "_meshSizeMultiplier"), threshold = Host.Get<float>(system, "_bottomHeightTreshold");
+            var meshes = system is SCMeshMoldBuilder
+                ? new List<(Mesh, float)> { (Host.Get<Mesh>(system, "_mesh"), 0f) }
+                : MoldFilters(system).Select(f => (f.sharedMesh, f.transform.position.y)).ToList();
+            return meshes.Select(m => (m.Item2 + m.Item1.bounds.min.y * scale, m.Item2 + (m.Item1.bounds.min.y + m.Item1.bounds.size.y * threshold) * scale)).ToList();
+        }
+
+        private static MeshFilter[] MoldFilters(SpaceColonizationSystem system) =>
+            Host.Get<GameObject>(system, "_hierarchyRoot").GetComponentsInChildren<MeshFilter>();
+
+        private static Mesh MoldMesh;
+
+        /// <summary>
+        /// Two blocks of MeshFilters on one shared mesh under one root, the second stacked on the
+        /// first and turned.
         /// </summary>
         private static GameObject Mold()
         {
             GameObject root = Host.Create("Mold");
+            MoldMesh = Box(2f);
             for (int i = 0; i < 2; i++)
             {
                 GameObject block = Host.Create("Block " + i, root.transform);
-                block.AddComponent<MeshFilter>().sharedMesh = Box(2f);
+                block.AddComponent<MeshFilter>().sharedMesh = MoldMesh;
                 block.transform.localPosition = new Vector3(0f, 2f * i, 0f);
                 block.transform.localRotation = Quaternion.Euler(0f, 45f * i, 0f);
             }
@@ -179,8 +219,8 @@ namespace Example
         /// <summary>
         /// A tree colonizer and the mesh generator on one object: GenerateMesh at full depth, then
         /// Simulate grows the render depth by one a frame (8 a second, frames of 1/8 s) up to the
-        /// tree's depth; then the graph is saved, the colonizer reset, and the mesh built from
-        /// the saved asset with Load graph on.
+        /// tree's depth; then the graph is saved, the colonizer reset, and a generator of its own,
+        /// with no colonizer, builds the mesh from the saved asset with Load graph on.
         /// </summary>
         public static ScMeshRun SetupScMesh()
         {
@@ -210,9 +250,11 @@ namespace Example
             Host.Press(colonizer, "SaveGraph");
             var asset = AssetDatabase.LoadAssetAtPath<SCNodeGraphAsset>("Assets/SC/mesh-tree.asset");
             Host.Press(colonizer, "Initialize");
-            Host.Edit(generator, "_loadGraphFromAsset", true, "_graphAsset", asset, "_maxDepth", 100);
-            Host.Press(generator, "GenerateMesh");
-            return new ScMeshRun(vertices, triangles, growth, ended, colonizer.Nodes.Count, asset.Nodes.Count, mesh.vertexCount, mesh.triangles.Length / 3);
+            var fromAsset = Host.Create("SC mesh from asset").AddComponent<SCMeshGeneratorComponent>();
+            Host.Set(fromAsset, "_loadGraphFromAsset", true, "_graphAsset", asset);
+            Host.Press(fromAsset, "GenerateMesh");
+            Mesh assetMesh = fromAsset.GetComponent<MeshFilter>().sharedMesh;
+            return new ScMeshRun(vertices, triangles, growth, ended, colonizer.Nodes.Count, asset.Nodes.Count, assetMesh.vertexCount, assetMesh.triangles.Length / 3);
         }
 
         [Scene("sc-mesh")]
@@ -228,7 +270,7 @@ namespace Example
 
             Console.WriteLine($"growth ended at the max simulation depth: {run.GrowthEnded}");
             Console.WriteLine($"colonizer re-initialized: {run.ColonizerNodesAfterReset} nodes");
-            Console.WriteLine($"from the saved asset ({run.AssetNodes} nodes): {run.AssetVertices} vertices, {run.AssetTriangles} triangles");
+            Console.WriteLine($"generator with no colonizer, from the saved asset ({run.AssetNodes} nodes): {run.AssetVertices} vertices, {run.AssetTriangles} triangles");
         }
 
         #endregion

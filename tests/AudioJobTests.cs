@@ -107,6 +107,7 @@ namespace Tests
             AudioScenes.GlitchRun run = AudioScenes.SetupGlitch();
             Assert.Equal((4f, new Vector2(0f, 1f), 2f), (run.Pushed[1].Intensity, run.Pushed[1].Direction, run.Pushed[1].Speed));
             Assert.Equal(6f, run.Pushed[3].Intensity);
+            Assert.Equal((new Vector2(-1f, 0.5f), 3f), (run.PulseDirection, run.PulseSpeed));
             Assert.Equal(1f, run.Pulse.OrderByDescending(p => p.Intensity).First().Time);
             Near(new[] { 0f, run.MaxIntensity / 2, run.MaxIntensity, run.MaxIntensity / 2, 0f }, run.Pulse.Where((_, i) => i % 4 == 0).Take(5).Select(p => p.Intensity).ToArray());
         }

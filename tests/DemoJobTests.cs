@@ -15,13 +15,14 @@ namespace Tests
     public class DemoJobTests
     {
         [Theory]
-        [InlineData("tree")]
-        [InlineData("vines")]
-        [InlineData("vines-roots")]
-        [InlineData("vines-spherical")]
-        [InlineData("mesh-mold")]
-        [InlineData("hierarchy-mold")]
-        public void ColonizerGrowsDrawsAndSavesItsNodes(string kind)
+        [InlineData("tree", false)]
+        [InlineData("vines", false)]
+        [InlineData("vines-roots", false)]
+        [InlineData("vines-spherical", false)]
+        [InlineData("mesh-mold", true)]
+        [InlineData("hierarchy-mold", false)]
+        [InlineData("hierarchy-mold-random", true)]
+        public void ColonizerGrowsDrawsAndSavesItsNodes(string kind, bool seedsOnMoldBottom)
         {
             Host.NewScene(5);
             DemoScenes.ScRun run = DemoScenes.SetupScDemo(kind);
@@ -36,6 +37,10 @@ namespace Tests
             Assert.Equal(nodes.Select(n => (n.Position, n.ParentIndex, n.Depth)), run.Saved.Nodes.Select(n => (n.Position, n.ParentIndex, n.Depth)));
             Assert.DoesNotContain(run.Saved.Nodes, n => nodes.Contains(n));
             Assert.Equal(nodes.Count, File.ReadAllLines(run.SavedPath).Count(l => l.StartsWith("  - ")));
+            if (seedsOnMoldBottom)
+            {
+                Assert.Equal((true, true), DemoScenes.CheckMold(run));
+            }
         }
 
         [Theory]
