@@ -412,6 +412,9 @@ namespace Example
             GameObject go = Host.Create("Mesh saver", active: false);
             Mesh source = Host.Quad(2f);
             source.SetUVs(0, new List<Vector2> { new(0f, 0f), new(0f, 1f), new(1f, 1f), new(1f, 0f) });
+            Bounds padded = source.bounds;
+            padded.Expand(0.5f);
+            source.bounds = padded;
             go.AddComponent<MeshFilter>().sharedMesh = source;
             var saver = go.AddComponent<MeshSaver>();
             Host.Set(saver, "_savePath", "Assets/Meshes/Quad.asset");
@@ -427,7 +430,9 @@ namespace Example
             (Mesh source, Mesh saved, string path) = SetupMeshSaver();
             Console.WriteLine($"saved: {path}, {new FileInfo(path).Length} bytes, a copy: {!ReferenceEquals(source, saved)}");
             Console.WriteLine($"asset '{saved.name}': {saved.vertexCount} vertices, {saved.triangles.Length / 3} triangles, bounds size {Host.V(saved.bounds.size)}");
-            foreach (string line in File.ReadAllLines(path))
+            string[] lines = File.ReadAllLines(path);
+            Console.WriteLine($"source: padded bounds size {Host.V(source.bounds.size)}, 2-D uvs; in the file: bounds {lines.First(l => l.Contains("extents:")).Trim()}, uv {lines.First(l => l.Contains("dimension:")).Trim()}");
+            foreach (string line in lines)
             {
                 Console.WriteLine("  | " + line);
             }

@@ -122,7 +122,8 @@ namespace Tests
             Assert.NotSame(source, saved);
             Assert.Equal(source.vertices, saved.vertices);
             Assert.Equal(source.triangles, saved.triangles);
-            Assert.Contains("_vertices:", File.ReadAllText(path));
+            Assert.Equal(source.bounds, saved.bounds);
+            Assert.Contains("dimension: 2", File.ReadAllText(path));
         }
 
         private static void AssertNear(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Distance(expected, actual) < 1e-4f, $"{expected} != {actual}");

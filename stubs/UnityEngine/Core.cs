@@ -20,6 +20,10 @@ namespace UnityEngine
             set => _name = value;
         }
 
+        /// <summary>A copy of the original named "(Clone)"; meshes are the only objects copied here.</summary>
+        public static T Instantiate<T>(T original) where T : Object =>
+            original is Mesh mesh ? (T)(Object)mesh.CloneData("(Clone)") : throw new NotSupportedException("Instantiate of " + typeof(T).Name);
+
         public static void Destroy(Object obj) => DestroyImmediate(obj);
 
         public static void DestroyImmediate(Object obj)

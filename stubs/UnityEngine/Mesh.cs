@@ -167,15 +167,16 @@ namespace UnityEngine
             }
         }
 
-        internal Mesh CloneData()
+        /// <summary>A copy of every field, arrays copied, named with the suffix.</summary>
+        internal Mesh CloneData(string nameSuffix)
         {
-            var copy = new Mesh { name = name + " Instance", _indexFormat = _indexFormat, _bounds = _bounds };
-            copy._vertices = _vertices;
-            copy._normals = _normals;
-            copy._tangents = _tangents;
-            copy._colors = _colors;
-            copy._triangles = _triangles;
-            copy._uvs = _uvs.ConvertAll(u => new UvChannel { channel = u.channel, dimension = u.dimension, values = u.values });
+            var copy = new Mesh { name = name + nameSuffix, _indexFormat = _indexFormat, _bounds = _bounds };
+            copy._vertices = Copy(_vertices);
+            copy._normals = Copy(_normals);
+            copy._tangents = Copy(_tangents);
+            copy._colors = Copy(_colors);
+            copy._triangles = Copy(_triangles);
+            copy._uvs = _uvs.ConvertAll(u => new UvChannel { channel = u.channel, dimension = u.dimension, values = Copy(u.values) });
             return copy;
         }
 
@@ -220,7 +221,7 @@ namespace UnityEngine
             {
                 if (!_ownsMesh || _sharedMesh == null)
                 {
-                    _sharedMesh = _sharedMesh == null ? new Mesh() : _sharedMesh.CloneData();
+                    _sharedMesh = _sharedMesh == null ? new Mesh() : _sharedMesh.CloneData(" Instance");
                     _ownsMesh = true;
                 }
 

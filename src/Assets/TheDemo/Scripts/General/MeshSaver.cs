@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using EasyButtons;
 using UnityEngine;
 using UnityEngine.Rendering;
@@ -28,25 +27,7 @@ namespace Assets.TheDemo.Scripts.General
                 return;
             }
 
-            var mesh = new Mesh
-            {
-                indexFormat = source.indexFormat,
-                vertices = source.vertices,
-                normals = source.normals,
-                tangents = source.tangents,
-                colors = source.colors,
-                triangles = source.triangles
-            };
-            var uvs = new List<Vector4>();
-            for (var channel = 0; channel < 8; channel++)
-            {
-                source.GetUVs(channel, uvs);
-                if (uvs.Count > 0)
-                {
-                    mesh.SetUVs(channel, uvs);
-                }
-            }
-
+            var mesh = Instantiate(source);
             UnityEditor.AssetDatabase.CreateAsset(mesh, _savePath);
             UnityEditor.AssetDatabase.SaveAssets();
         }
