@@ -378,7 +378,6 @@ namespace Example
             var provider = gameObject.AddComponent<ProceduralStructureAssetGraphProviderComponent>();
             provider.Configure(SampleAsset());
             var effect = gameObject.AddComponent<VisualEffect>();
-            effect.DeclareGraphicsBuffer("NodeConnections");
             effect.DeclareVector4("LineColor");
             effect.DeclareVector4("TrunkColor");
             effect.DeclareFloat("LeafSizeMultiplier");
@@ -428,7 +427,6 @@ namespace Example
             var provider = gameObject.AddComponent<ProceduralBranchVFXBufferProvider>();
             provider.Configure(data);
             var effect = gameObject.AddComponent<VisualEffect>();
-            effect.DeclareGraphicsBuffer("NodeConnections");
             effect.DeclareInt("ConnectionCount");
             effect.DeclareInt("MaxGenerationStep");
             var binder = gameObject.AddComponent<ProceduralBranchVFXBufferBinder>();

@@ -6,15 +6,5 @@ namespace EasyButtons
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class ButtonAttribute : Attribute
     {
-        public ButtonAttribute()
-        {
-        }
-
-        public ButtonAttribute(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
     }
 }

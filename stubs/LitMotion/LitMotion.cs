@@ -62,18 +62,12 @@ namespace LitMotion
             {
                 EngineLoop.Ticked += motion.Tick;
             }
-            return new MotionHandle(motion);
+            return default;
         }
     }
 
     public struct MotionHandle
     {
-        private readonly Motion _motion;
-
-        internal MotionHandle(Motion motion)
-        {
-            _motion = motion;
-        }
     }
 
     internal class Motion

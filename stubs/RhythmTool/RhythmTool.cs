@@ -58,17 +58,6 @@ namespace RhythmTool
             _features.Insert(i, feature);
         }
 
-        public void GetFeatures(List<T> features, float start, float end)
-        {
-            foreach (T feature in _features)
-            {
-                if (feature.timestamp >= start && feature.timestamp < end)
-                {
-                    features.Add(feature);
-                }
-            }
-        }
-
         public override void GetFeatures(List<Feature> features, float start, float end)
         {
             foreach (T feature in _features)

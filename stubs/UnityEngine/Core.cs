@@ -49,7 +49,6 @@ namespace UnityEngine
             }
         }
 
-        public static implicit operator bool(Object obj) => !(obj is null) && !obj._destroyed;
         public static bool operator ==(Object a, Object b)
         {
             bool aNull = a is null || a._destroyed;
@@ -79,8 +78,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)Components[0];
-        public GameObject gameObject => this;
-        public bool activeSelf => _activeSelf;
         public bool activeInHierarchy => _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -93,12 +90,9 @@ namespace UnityEngine
         {
             foreach (RequireComponent require in type.GetCustomAttributes<RequireComponent>(true))
             {
-                foreach (Type required in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+                if (GetComponent(require.m_Type0) == null)
                 {
-                    if (required != null && GetComponent(required) == null)
-                    {
-                        AddComponent(required);
-                    }
+                    AddComponent(require.m_Type0);
                 }
             }
 
@@ -212,7 +206,6 @@ namespace UnityEngine
         public Transform transform => _gameObject.transform;
         public override string name { get => _gameObject.name; set => _gameObject.name = value; }
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => _gameObject.GetComponent(type);
         public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
         public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
         public T[] GetComponentsInChildren<T>() => _gameObject.GetComponentsInChildren<T>();
@@ -255,27 +248,9 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        private bool _enabled = true;
+        public bool enabled { get; } = true;
 
-        public bool enabled
-        {
-            get => _enabled;
-            set
-            {
-                if (_enabled == value)
-                {
-                    return;
-                }
-
-                _enabled = value;
-                if (Awoken && gameObject.activeInHierarchy)
-                {
-                    EngineLoop.SendMessage(this, value ? "OnEnable" : "OnDisable");
-                }
-            }
-        }
-
-        public bool isActiveAndEnabled => _enabled && Awoken && gameObject.activeInHierarchy;
+        public bool isActiveAndEnabled => enabled && Awoken && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -305,14 +280,7 @@ namespace UnityEngine
         public Quaternion localRotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
 
-        public Transform parent
-        {
-            get => _parent;
-            set => SetParent(value);
-        }
-
-        public int childCount => Children.Count;
-        public Transform GetChild(int index) => Children[index];
+        public Transform parent => _parent;
 
         /// <summary>
         /// Keeps the world pose, as Unity's default does.
@@ -343,10 +311,7 @@ namespace UnityEngine
             set => localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
         }
 
-        public Vector3 lossyScale => _parent == null ? localScale : Vector3.Scale(_parent.lossyScale, localScale);
         public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         public Vector3 TransformPoint(Vector3 point)
         {
@@ -360,7 +325,5 @@ namespace UnityEngine
             Vector3 local = Quaternion.Inverse(localRotation) * (inParent - localPosition);
             return new Vector3(local.x / localScale.x, local.y / localScale.y, local.z / localScale.z);
         }
-
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
     }
 }

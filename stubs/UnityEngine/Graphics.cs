@@ -64,24 +64,21 @@ namespace UnityEngine
         }
     }
 
-    public sealed class GraphicsBuffer : IDisposable
+    public sealed class GraphicsBuffer
     {
         [Flags]
         public enum Target
         {
-            Vertex = 1, Index = 2, CopySource = 4, CopyDestination = 8, Structured = 16, Raw = 32,
-            Append = 64, Counter = 128, IndirectArguments = 256, Constant = 512
+            Structured = 16
         }
 
         private readonly GpuMemory _memory;
 
         public GraphicsBuffer(Target target, int count, int stride)
         {
-            this.target = target;
             _memory = new GpuMemory(count, stride, "graphics buffer");
         }
 
-        public Target target { get; }
         public int count => _memory.Count;
         public int stride => _memory.Stride;
         public bool IsValid() => _memory.IsValid;
@@ -89,7 +86,6 @@ namespace UnityEngine
         public void SetData<T>(List<T> data) where T : struct => _memory.Write<T>(CollectionsMarshal.AsSpan(data), 0, 0, data.Count);
         public void GetData<T>(T[] data) where T : struct => _memory.Read<T>(data, 0, 0, data.Length);
         public void Release() => _memory.Release();
-        public void Dispose() => Release();
     }
 
     public sealed class ComputeBuffer : IDisposable
@@ -104,20 +100,14 @@ namespace UnityEngine
         public int count => _memory.Count;
         public int stride => _memory.Stride;
         public bool IsValid() => _memory.IsValid;
-        public void SetData<T>(T[] data) where T : struct => _memory.Write<T>(data, 0, 0, data.Length);
-        public void SetData<T>(List<T> data) where T : struct => _memory.Write<T>(CollectionsMarshal.AsSpan(data), 0, 0, data.Count);
-        public void SetData<T>(T[] data, int managedBufferStartIndex, int computeBufferStartIndex, int count) where T : struct =>
-            _memory.Write<T>(data, managedBufferStartIndex, computeBufferStartIndex, count);
         public void SetData<T>(List<T> data, int managedBufferStartIndex, int computeBufferStartIndex, int count) where T : struct =>
             _memory.Write<T>(CollectionsMarshal.AsSpan(data), managedBufferStartIndex, computeBufferStartIndex, count);
-        public void GetData<T>(T[] data) where T : struct => _memory.Read<T>(data, 0, 0, data.Length);
-        public void Release() => _memory.Release();
-        public void Dispose() => Release();
+        public void Dispose() => _memory.Release();
     }
 
     public enum RenderTextureFormat
     {
-        ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, DefaultHDR = 9, ARGBFloat = 11, RGFloat = 12, RFloat = 14
+        Default = 7, ARGBFloat = 11
     }
 
     public class Texture : Object
@@ -141,20 +131,13 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            this.depth = depth;
             this.format = format;
         }
 
-        public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
         public bool enableRandomWrite { get; set; }
         public bool Create() => _created = true;
         public bool IsCreated() => _created;
-        public void Release() => _created = false;
-    }
-
-    public sealed class Shader : Object
-    {
     }
 
     /// <summary>Records what it is given; kernels are read from the "#pragma kernel" lines of its source.</summary>
@@ -244,15 +227,8 @@ namespace UnityEngine
         {
         }
 
-        public Material(Shader shader)
-        {
-            this.shader = shader;
-        }
-
-        public Shader shader { get; set; }
         public void SetFloat(string name, float value) => _floats[name] = value;
         public float GetFloat(string name) => _floats.TryGetValue(name, out float value) ? value : 0f;
-        public bool HasFloat(string name) => _floats.ContainsKey(name);
     }
 
     /// <summary>A blend between two colours; a new gradient is white from 0 to 1, as Unity's is.</summary>
@@ -327,8 +303,6 @@ namespace UnityEngine
         private static readonly Dictionary<string, Object> s_loaded = new Dictionary<string, Object>();
 
         public static Object Load(string path) => Load(path, typeof(Object));
-
-        public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 
         public static Object Load(string path, Type systemTypeInstance)
         {

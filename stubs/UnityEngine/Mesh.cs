@@ -33,9 +33,6 @@ namespace UnityEngine
         public Bounds bounds { get => _bounds; set => _bounds = value; }
         public int vertexCount => _vertices.Length;
         public Vector3[] vertices { get => (Vector3[])_vertices.Clone(); set => _vertices = Copy(value); }
-        public Vector3[] normals { get => (Vector3[])_normals.Clone(); set => _normals = Copy(value); }
-        public Vector4[] tangents { get => (Vector4[])_tangents.Clone(); set => _tangents = Copy(value); }
-        public Color[] colors { get => (Color[])_colors.Clone(); set => _colors = Copy(value); }
 
         /// <summary>Assigning triangles recalculates the bounds, as in Unity.</summary>
         public int[] triangles
@@ -59,23 +56,7 @@ namespace UnityEngine
         public void SetNormals(List<Vector3> inNormals) => _normals = inNormals.ToArray();
         public void SetColors(List<Color> inColors) => _colors = inColors.ToArray();
         public void SetUVs(int channel, List<Vector2> uvs) => SetUVs(channel, uvs.ConvertAll(v => (Vector4)v), 2);
-        public void SetUVs(int channel, List<Vector3> uvs) => SetUVs(channel, uvs.ConvertAll(v => (Vector4)v), 3);
         public void SetUVs(int channel, List<Vector4> uvs) => SetUVs(channel, uvs, 4);
-
-        public void GetUVs(int channel, List<Vector2> uvs)
-        {
-            uvs.Clear();
-            foreach (Vector4 v in FindUvs(channel)?.values ?? new Vector4[0])
-            {
-                uvs.Add(new Vector2(v.x, v.y));
-            }
-        }
-
-        public void GetUVs(int channel, List<Vector4> uvs)
-        {
-            uvs.Clear();
-            uvs.AddRange(FindUvs(channel)?.values ?? new Vector4[0]);
-        }
 
         public void SetTriangles(List<int> inTriangles, int submesh, bool calculateBounds = true) =>
             SetTriangles(inTriangles.ToArray(), submesh, calculateBounds);

@@ -72,8 +72,6 @@ namespace UnityEngine.Rendering
 
         public override void SetValue(VolumeParameter parameter) => value = ((VolumeParameter<T>)parameter).value;
 
-        public static implicit operator T(VolumeParameter<T> prop) => prop.value;
-
         public override string ToString() => $"{value} ({overrideState})";
     }
 
@@ -116,8 +114,6 @@ namespace UnityEngine.Rendering
     /// <summary>Its parameters are its public VolumeParameter fields, in declaration order.</summary>
     public class VolumeComponent : ScriptableObject
     {
-        public bool active = true;
-
         public ReadOnlyCollection<VolumeParameter> parameters
         {
             get
@@ -147,7 +143,6 @@ namespace UnityEngine.Rendering
     public sealed class VolumeProfile : ScriptableObject
     {
         public List<VolumeComponent> components = new List<VolumeComponent>();
-        public bool isDirty = true;
 
         public T Add<T>(bool overrides = false) where T : VolumeComponent => (T)Add(typeof(T), overrides);
 
@@ -161,7 +156,6 @@ namespace UnityEngine.Rendering
             var component = (VolumeComponent)CreateInstance(type);
             component.SetAllOverridesTo(overrides);
             components.Add(component);
-            isDirty = true;
             return component;
         }
 
@@ -181,7 +175,6 @@ namespace UnityEngine.Rendering
             foreach (VolumeComponent source in components)
             {
                 VolumeComponent target = copy.Add(source.GetType());
-                target.active = source.active;
                 ReadOnlyCollection<VolumeParameter> from = source.parameters, to = target.parameters;
                 for (int i = 0; i < from.Count; i++)
                 {
@@ -204,13 +197,9 @@ namespace UnityEngine.Rendering
 
         private VolumeProfile _profile;
 
-        public VolumeProfile profile
-        {
-            get => _profile != null
-                ? _profile
-                : _profile = sharedProfile != null ? sharedProfile.Copy() : ScriptableObject.CreateInstance<VolumeProfile>();
-            set => _profile = value;
-        }
+        public VolumeProfile profile => _profile != null
+            ? _profile
+            : _profile = sharedProfile != null ? sharedProfile.Copy() : ScriptableObject.CreateInstance<VolumeProfile>();
     }
 }
 

@@ -32,14 +32,6 @@ namespace UnityEngine.Playables
 
         public void Play() => state = PlayState.Playing;
 
-        public void Pause() => state = PlayState.Paused;
-
-        public void Stop()
-        {
-            state = PlayState.Paused;
-            time = 0;
-        }
-
         private void Tick(float deltaTime)
         {
             if (this == null)

@@ -16,10 +16,7 @@ namespace UnityEngine.VFX
 
         public VFXTypeAttribute(Usage usages = Usage.Default)
         {
-            this.usages = usages;
         }
-
-        public Usage usages { get; }
     }
 
     /// <summary>
@@ -37,7 +34,6 @@ namespace UnityEngine.VFX
         public void DeclareFloat(string name, float value = 0f) => Declare(name, value);
         public void DeclareInt(string name, int value = 0) => Declare(name, value);
         public void DeclareVector4(string name, Vector4 value = default) => Declare(name, value);
-        public void DeclareGraphicsBuffer(string name) => Declare<GraphicsBuffer>(name, null);
 
         public bool HasFloat(string name) => _declared.Contains(Key<float>(name));
         public bool HasInt(string name) => _declared.Contains(Key<int>(name));
