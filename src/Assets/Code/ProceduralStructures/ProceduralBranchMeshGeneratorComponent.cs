@@ -107,7 +107,12 @@ namespace Assets.Code.ProceduralStructures
             }
 
             var mesh = new Mesh { name = "CollapsedShaderGrowthBranchMesh" };
-            (_meshGenerator ??= new ProceduralBranchMeshGenerator()).GenerateCollapsedShaderGrowthMesh(
+            if (_meshGenerator == null)
+            {
+                _meshGenerator = new ProceduralBranchMeshGenerator();
+            }
+
+            _meshGenerator.GenerateCollapsedShaderGrowthMesh(
                 mesh,
                 graph,
                 _radialSegments,
