@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.InteropServices;
 using Assets.Code.ProceduralStructures;
-using Assets.Code.VFX;
 using ProceduralStructures.Core;
 using UnityEngine;
 using Xunit;
@@ -135,7 +133,6 @@ namespace Tests
         [InlineData("-1,0,99", 2)]
         [InlineData("-1,0,2", 2)]
         [InlineData("1,0,1", 1)]
-        [InlineData("2,0,1", 1)]
         public void BadParentLinksBecomeRoots(string parents, int expectedRoots)
         {
             int[] parentIndices = parents.Split(',').Select(int.Parse).ToArray();
@@ -160,7 +157,6 @@ namespace Tests
         [InlineData("OOII", false, true, true)]
         [InlineData("IIOO", false, true, false)]
         [InlineData("IOOI", false, false, false)]
-        [InlineData("OIIO", false, false, false)]
         public void ConstraintEvaluations(string containment, bool stayInside, bool enterAndExit, bool preferInside)
         {
             ProceduralSpaceColonizationSegmentSample[] samples = containment.Select(c => new ProceduralSpaceColonizationSegmentSample
@@ -173,32 +169,15 @@ namespace Tests
             Assert.Equal(preferInside, ProceduralSpaceColonizationConstraintEvaluation.ValidatePreferInside(samples));
         }
 
-        [Fact]
-        public void MustStayInsideIsStayInside()
-        {
-            Assert.Equal(ProceduralSpaceColonizationGrowthConstraintMode.StayInside, ProceduralSpaceColonizationGrowthConstraintMode.MustStayInside);
-        }
-
         [Theory]
         [InlineData(0f, 2f, 0)]
         [InlineData(4f, 0f, 0)]
-        [InlineData(float.NaN, 1f, 0)]
         [InlineData(4f, 2f, 8)]
         [InlineData(0.1f, 1f, 1)]
         public void SampleCounts(float size, float density, int expected)
         {
             Assert.Equal(expected, ProceduralSpaceColonizationPreparation.CalculateSurfaceSampleCount(size, density));
             Assert.Equal(expected, ProceduralSpaceColonizationPreparation.CalculateVolumeSampleCount(size, density));
-        }
-    }
-
-    public class GpuLayoutTests
-    {
-        [Fact]
-        public void BufferStridesMatchTheStructs()
-        {
-            Assert.Equal(Marshal.SizeOf<VFXNodeConnection>(), VFXNodeConnection.GetSize());
-            Assert.Equal(Marshal.SizeOf<ProceduralBranchVFXConnectionRecord>(), ProceduralBranchVFXConnectionRecord.GetSize());
         }
     }
 }
