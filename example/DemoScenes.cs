@@ -21,6 +21,9 @@ namespace Example
     /// </summary>
     public static class DemoScenes
     {
+        /// <summary>The one mesh the mold's blocks share.</summary>
+        private static Mesh MoldMesh;
+
         public static readonly string[] ScKinds = { "tree", "vines", "vines-roots", "vines-spherical", "mesh-mold", "hierarchy-mold", "hierarchy-mold-random" };
 
         public sealed record ScRun(SpaceColonizationBehaviour Behaviour, SpaceColonizationSystem System, int StartNodes, int StartAttractors,
@@ -148,8 +151,6 @@ namespace Example
 
         private static MeshFilter[] MoldFilters(SpaceColonizationSystem system) =>
             Host.Get<GameObject>(system, "_hierarchyRoot").GetComponentsInChildren<MeshFilter>();
-
-        private static Mesh MoldMesh;
 
         /// <summary>
         /// Two blocks of MeshFilters on one shared mesh under one root, the second stacked on the
