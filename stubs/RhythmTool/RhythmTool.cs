@@ -217,13 +217,9 @@ namespace RhythmTool
 
     public static class Util
     {
-        /// <summary>Index of the largest value in [start, end); end at or before start means the buffer's end.</summary>
+        /// <summary>Index of the largest value in [start, end); start when the range is empty.</summary>
         public static int MaxIndex(float[] buffer, int start, int end)
         {
-            if (end <= start)
-            {
-                end = buffer.Length;
-            }
             int index = start;
             for (int i = start + 1; i < end; i++)
             {

@@ -98,7 +98,7 @@ namespace Code.Demo
             // Ring buffer of the last BufferSize normalized flux values.
             _buffer[frameIndex % BufferSize] = sample;
 
-            int maxIndex = RhythmTool.Util.MaxIndex(_buffer, 0, 0);
+            int maxIndex = RhythmTool.Util.MaxIndex(_buffer, 0, BufferSize);
             // Slot of the frame BufferSize/2 frames back. A hit is reported only when that middle
             // frame is the window's maximum, so onsets lag by half the window.
             int offset = (frameIndex - BufferSize / 2) % BufferSize;
