@@ -53,14 +53,14 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
         /// A node's thickness is the smaller of its recorded child depth and its distance to the
         /// render tip, scaled by render depth over max depth. For example, child 50, tip distance
         /// 30, scale 0.5 and divider 200 give 0.075, which is then lerped. If every node has depth
-        /// 0, the scale divides by zero.
+        /// 0, the scale is 0 and every node gets the minimum thickness.
         /// </summary>
         protected override float CalculateThickness(int nodeIndex)
         {
             var thicknessPerDepth = _nodes[nodeIndex];
             var childDepth = thicknessPerDepth.GetChildDepth(_maxRenderDepth);
 
-            var depthScale = _maxRenderDepth / (float)_maxNodeDepth;
+            var depthScale = _maxRenderDepth / (float)Mathf.Max(1, _maxNodeDepth);
             var depthFromEnd = Mathf.Max(0, _maxRenderDepth - thicknessPerDepth.Depth);
 
             var thickness = (Mathf.Min(childDepth, depthFromEnd) * depthScale) / _thicknessDivider;
