@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using Assets.Melberex.Framework.Effects;
 using Code.Demo;
 using Example;
 using RhythmTool;
@@ -122,6 +124,8 @@ namespace Tests
             Assert.Equal((200, 12, false), (run.Buffer.count, run.Buffer.stride, run.Buffer.IsValid()));
             Assert.Equal(((0, 3, 3, 1), 1, 1), (run.Dispatch, run.Dispatches, run.Copies));
             Assert.Same(run.Input, run.Target.CopiedFrom);
+
+            new PositionTextureBaker(run.Target, 16).UpdateTexture(new List<Vector3>());
         }
 
         private static void Near(float[] expected, params float[] actual)

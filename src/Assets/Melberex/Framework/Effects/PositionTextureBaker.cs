@@ -35,6 +35,11 @@ namespace Assets.Melberex.Framework.Effects
         public void UpdateTexture(List<Vector3> positions)
         {
             int posCount = positions.Count;
+            // A compute buffer cannot be empty, and with no positions the shader writes no texel.
+            if (posCount == 0)
+            {
+                return;
+            }
             
             _positionBuffer = new ComputeBuffer(posCount, 4 * 3);
             _positionBuffer.SetData(positions, 0, 0, posCount);
