@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using EasyButtons;
 using UnityEngine;
 using UnityEngine.Rendering;
 

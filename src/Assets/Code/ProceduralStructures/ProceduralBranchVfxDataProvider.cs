@@ -133,8 +133,7 @@ namespace Assets.Code.ProceduralStructures
             // provider interface is cached for later calls.
             if (_graphSource == null)
             {
-                MonoBehaviour[] monoBehaviours = GetComponents<MonoBehaviour>();
-                foreach (MonoBehaviour monoBehaviour in monoBehaviours)
+                foreach (MonoBehaviour monoBehaviour in GetComponents<MonoBehaviour>())
                 {
                     if (monoBehaviour is IProceduralBranchGraphProvider)
                     {

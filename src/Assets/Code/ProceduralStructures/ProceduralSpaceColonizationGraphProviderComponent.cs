@@ -242,7 +242,7 @@ namespace Assets.Code.ProceduralStructures
         {
             foreach (ProceduralSpaceColonizationMeshAttractorSourceComponent source in _activeSurfaceSources)
             {
-                if (source != null && source.TryBlockSurfaceSegment(start, end))
+                if (source != null && source.IsSurfaceSegmentBlocked(start, end))
                 {
                     return true;
                 }
@@ -301,9 +301,8 @@ namespace Assets.Code.ProceduralStructures
                 return nodes;
             }
 
-            foreach (ProceduralSpaceColonizationRoot rawRoot in roots)
+            foreach (ProceduralSpaceColonizationRoot root in roots)
             {
-                ProceduralSpaceColonizationRoot root = rawRoot;
                 int rootIndex = nodes.Count;
                 nodes.Add(new SCNode(root.Position, -1, -1));
 

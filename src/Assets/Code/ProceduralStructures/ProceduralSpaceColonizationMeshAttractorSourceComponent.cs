@@ -355,8 +355,8 @@ namespace Assets.Code.ProceduralStructures
         }
         
         // Test whether a segment passes behind the surface enough to need blocking.
-        public bool TryBlockSurfaceSegment(Vector3 start,
-                                           Vector3 end)
+        public bool IsSurfaceSegmentBlocked(Vector3 start,
+                                            Vector3 end)
         {
             // Ignore segment blocking when growth constraints or an explicit surface source are unavailable.
             if (_growthConstraintMode == ProceduralSpaceColonizationGrowthConstraintMode.None
@@ -525,7 +525,7 @@ namespace Assets.Code.ProceduralStructures
             if (triangles == null || triangles.Length < 3 || vertices == null || vertices.Length == 0)
                 return false;
 
-            float bestDistance = float.PositiveInfinity;
+            float bestDistanceSqr = float.PositiveInfinity;
             for (int i = 0; i < triangles.Length; i += 3)
             {
                 Vector3 a = meshTransform.TransformPoint(vertices[triangles[i]]);
@@ -539,18 +539,18 @@ namespace Assets.Code.ProceduralStructures
 
                 normal.Normalize();
                 Vector3 candidate = ClosestPointOnTriangle(point, a, b, c);
-                float distance = (candidate - point).sqrMagnitude;
-                if (distance >= bestDistance)
+                float distanceSqr = (candidate - point).sqrMagnitude;
+                if (distanceSqr >= bestDistanceSqr)
                     continue;
 
-                bestDistance = distance;
+                bestDistanceSqr = distanceSqr;
                 closestPoint = candidate;
                 surfaceNormal = normal;
             }
 
             // Returns false when every triangle was filtered out by the normal limit, leaving the
             // closest point at its default and the normal at up.
-            return !float.IsInfinity(bestDistance);
+            return !float.IsInfinity(bestDistanceSqr);
         }
 
         /// <summary>
@@ -686,16 +686,16 @@ namespace Assets.Code.ProceduralStructures
         private static bool TrySamplePointOnTriangle(
             Vector3[] vertices,
             int[] triangles,
-            int triangleIndex,
+            int triangleOffset,
             Transform meshTransform,
             float surfaceOffset,
             float minimumWorldNormalY,
             out Vector3 point,
             out Vector3 normalizedSurfaceNormal)
         {
-            Vector3 localA = vertices[triangles[triangleIndex]];
-            Vector3 localB = vertices[triangles[triangleIndex + 1]];
-            Vector3 localC = vertices[triangles[triangleIndex + 2]];
+            Vector3 localA = vertices[triangles[triangleOffset]];
+            Vector3 localB = vertices[triangles[triangleOffset + 1]];
+            Vector3 localC = vertices[triangles[triangleOffset + 2]];
 
             Vector3 worldA = meshTransform.TransformPoint(localA);
             Vector3 worldB = meshTransform.TransformPoint(localB);

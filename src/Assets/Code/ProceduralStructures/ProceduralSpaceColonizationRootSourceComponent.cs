@@ -54,8 +54,7 @@ namespace Assets.Code.ProceduralStructures
                 return;
 
             // Preview the first expected branch segment in the editor.
-            Vector3 normalized = _initialDirection.normalized;
-            Gizmos.DrawLine(rootAnchor.position, rootAnchor.position + normalized * _initialSegmentLength);
+            Gizmos.DrawLine(rootAnchor.position, rootAnchor.position + _initialDirection.normalized * _initialSegmentLength);
         }
     }
 }
