@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ProceduralStructures.Core;
 
 namespace ProceduralStructures.Core
 {
@@ -126,8 +125,8 @@ namespace ProceduralStructures.Core
         /// </summary>
         private static float GetNodeActivation(int generationStep, float maxGenerationStep)
         {
-            float hiddenVisibleStep = generationStep - 1.0f;
-            if (maxGenerationStep <= hiddenVisibleStep)
+            float activationStart = generationStep - 1.0f;
+            if (maxGenerationStep <= activationStart)
             {
                 return 0.0f;
             }
@@ -137,7 +136,7 @@ namespace ProceduralStructures.Core
                 return 1.0f;
             }
 
-            return Clamp01(maxGenerationStep - hiddenVisibleStep);
+            return Clamp01(maxGenerationStep - activationStart);
         }
 
         private static float GetEdgeProgress(ProceduralBranchVfxGraphData graph, ProceduralBranchVfxEdgeData edge, float maxGenerationStep)
@@ -150,16 +149,16 @@ namespace ProceduralStructures.Core
                 return 0.0f;
             }
 
-            int start = startNode.GenerationStep;
+            int startStep = startNode.GenerationStep;
             // The small offset keeps the divisor above zero when both nodes share a step or the
             // end node has a lower step.
-            float end = Max(start + 0.0001f, endNode.GenerationStep);
-            if (maxGenerationStep <= start)
+            float endStep = Max(startStep + 0.0001f, endNode.GenerationStep);
+            if (maxGenerationStep <= startStep)
             {
                 return 0.0f;
             }
 
-            return Clamp01((maxGenerationStep - start) / (end - start));
+            return Clamp01((maxGenerationStep - startStep) / (endStep - startStep));
         }
 
         private static float GetCurrentRadius(

@@ -33,24 +33,24 @@ namespace Assets.Code.VFX
             float normalizedGrowthMin,
             float normalizedGrowthMax)
         {
-            var nodes = ProceduralBranchVfxConnectionBuilder.BuildConnectionData(
+            var connections = ProceduralBranchVfxConnectionBuilder.BuildConnectionData(
                 ToVfxGraphData(graph),
                 normalizedGrowthMin,
                 normalizedGrowthMax,
                 SamplingSettings).ConvertAll(VFXNodeConnection.FromData);
-            LastConnectionCount = nodes.Count;
-            return CreateGraphicsBuffer(nodes);
+            LastConnectionCount = connections.Count;
+            return CreateGraphicsBuffer(connections);
         }
 
-        public GraphicsBuffer CreateGraphicsBuffer(List<VFXNodeConnection> nodes)
+        public GraphicsBuffer CreateGraphicsBuffer(List<VFXNodeConnection> connections)
         {
             // A GraphicsBuffer cannot have zero elements, so an empty list still gets one
             // uninitialised slot.
-            int count = Mathf.Max(1, nodes.Count);
+            int count = Mathf.Max(1, connections.Count);
             GraphicsBuffer buffer = new GraphicsBuffer(GraphicsBuffer.Target.Structured, count, VFXNodeConnection.GetSize());
-            if (nodes.Count > 0)
+            if (connections.Count > 0)
             {
-                buffer.SetData(nodes);
+                buffer.SetData(connections);
             }
             return buffer;
         }

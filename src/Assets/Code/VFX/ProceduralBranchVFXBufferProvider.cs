@@ -1,7 +1,5 @@
-using System;
 using EasyButtons;
 using UnityEngine;
-using UnityEngine.VFX;
 
 namespace Assets.Code.VFX
 {

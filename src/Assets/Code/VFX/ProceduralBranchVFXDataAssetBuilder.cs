@@ -1,6 +1,5 @@
 using Assets.Code.ProceduralStructures;
 using UnityEngine;
-using ProceduralStructureNode = Assets.Code.ProceduralStructures.ProceduralBranchNode;
 
 namespace Assets.Code.VFX
 {
@@ -40,8 +39,8 @@ namespace Assets.Code.VFX
             for (int i = 0; i < graph.Edges.Count; i++)
             {
                 ProceduralBranchEdge edge = graph.Edges[i];
-                if (!TryGetNode(graph, edge.StartNodeIndex, out ProceduralStructureNode start) ||
-                    !TryGetNode(graph, edge.EndNodeIndex, out ProceduralStructureNode end))
+                if (!TryGetNode(graph, edge.StartNodeIndex, out ProceduralBranchNode start) ||
+                    !TryGetNode(graph, edge.EndNodeIndex, out ProceduralBranchNode end))
                 {
                     // Edges with an out-of-range node index leave a default, all-zero record in
                     // their slot.
@@ -85,7 +84,7 @@ namespace Assets.Code.VFX
         private static bool TryGetNode(
             ProceduralBranchGraph graph,
             int nodeIndex,
-            out ProceduralStructureNode node)
+            out ProceduralBranchNode node)
         {
             if (nodeIndex >= 0 && nodeIndex < graph.Nodes.Count)
             {

@@ -6,11 +6,11 @@ namespace Assets.Melberex.Framework.Effects
     public class PositionTextureBaker
     {
         private ComputeShader _bakerShader;
-        private RenderTexture _VFXpositionMap;
+        private RenderTexture _vfxPositionMap;
         private RenderTexture _inputPositionTexture;
         private ComputeBuffer _positionBuffer;
         private int _texSize = 512;
-        public PositionTextureBaker(RenderTexture VFXPositionMap, int texSize = 512)
+        public PositionTextureBaker(RenderTexture vfxPositionMap, int texSize = 512)
         {
             _texSize = texSize;
             if (_texSize == 0)
@@ -29,7 +29,7 @@ namespace Assets.Melberex.Framework.Effects
                 Debug.LogError("PositionTextureBaker shader not found in any Resources folder");
             }
             
-            _VFXpositionMap = VFXPositionMap;
+            _vfxPositionMap = vfxPositionMap;
         }
 
         public void UpdateTexture(List<Vector3> positions)
@@ -50,7 +50,7 @@ namespace Assets.Melberex.Framework.Effects
             _bakerShader.SetBuffer(0, "PositionBuffer", _positionBuffer);
 
             _bakerShader.Dispatch(0, _texSize / 8 + 1, _texSize / 8 + 1, 1);
-            Graphics.CopyTexture(_inputPositionTexture, _VFXpositionMap);
+            Graphics.CopyTexture(_inputPositionTexture, _vfxPositionMap);
 
             _positionBuffer.Dispose();
         }
