@@ -19,8 +19,8 @@ namespace Assets.TheDemo.Scripts.General
             _originalPosition = transform.position;
             _originalRotation = transform.rotation;
 
-            transform.position = _sourceObject.transform.position;
-            transform.rotation = _sourceObject.transform.rotation;
+            transform.position = _sourceObject.position;
+            transform.rotation = _sourceObject.rotation;
         }
 
         float phase;

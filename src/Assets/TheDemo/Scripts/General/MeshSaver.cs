@@ -1,7 +1,5 @@
 using EasyButtons;
 using UnityEngine;
-using UnityEngine.Rendering;
-using UnityEngine.VFX;
 
 namespace Assets.TheDemo.Scripts.General
 {

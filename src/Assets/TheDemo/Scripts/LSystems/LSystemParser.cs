@@ -178,15 +178,15 @@ namespace Assets.TheDemo.Scripts.LSystems
         {
             var parentNodeIndex = EnsureCurrentNode();
 
-            var current = new LSystemConnection();
-            current.Start = _currentState.Position;
+            var connection = new LSystemConnection();
+            connection.Start = _currentState.Position;
 
             Step(Vector3.forward, false);
 
-            current.End = _currentState.Position;
-            current.StackDepth = _stack.Count;
+            connection.End = _currentState.Position;
+            connection.StackDepth = _stack.Count;
 
-            _connections.Add(current);
+            _connections.Add(connection);
             _drawStep++;
             _currentState.CurrentNodeIndex = AddNode(_currentState.Position, parentNodeIndex, _drawStep);
         }
@@ -200,15 +200,15 @@ namespace Assets.TheDemo.Scripts.LSystems
         {
             var parentNodeIndex = EnsureCurrentNode();
 
-            var current = new LSystemConnection();
-            current.Start = _currentState.Position;
+            var connection = new LSystemConnection();
+            connection.Start = _currentState.Position;
 
             Step(Vector3.back, false);
 
-            current.End = _currentState.Position;
-            current.StackDepth = _stack.Count;
+            connection.End = _currentState.Position;
+            connection.StackDepth = _stack.Count;
 
-            _connections.Add(current);
+            _connections.Add(connection);
             _drawStep++;
             _currentState.CurrentNodeIndex = AddNode(_currentState.Position, parentNodeIndex, _drawStep);
         }

@@ -42,7 +42,7 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
                 var mesh = meshFilter.sharedMesh;
                 for (var i = 0; i < _numAttractors; i++)
                 {
-                    var point = GetRandomPointOnMeshSurface(mesh, meshFilter.gameObject.transform);
+                    var point = GetRandomPointOnMeshSurface(mesh, meshFilter.transform);
                     _attractors.Add(new SCAttractor(point, _attractorInfluenceDistance));
                 }
             }
@@ -71,9 +71,9 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
             }
 
             // Each start transform becomes a root at depth 0.
-            foreach (var node in _startNodes)
+            foreach (var startNode in _startNodes)
             {
-                _nodes.Add(new SCNode(node.position, -1, -1));    
+                _nodes.Add(new SCNode(startNode.position, -1, -1));    
             }
         }
         

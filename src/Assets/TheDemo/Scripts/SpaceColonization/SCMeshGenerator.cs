@@ -57,11 +57,11 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
         /// </summary>
         protected override float CalculateThickness(int nodeIndex)
         {
-            var thicknessPerDepth = _nodes[nodeIndex];
-            var childDepth = thicknessPerDepth.GetChildDepth(_maxRenderDepth);
+            var node = _nodes[nodeIndex];
+            var childDepth = node.GetChildDepth(_maxRenderDepth);
 
             var depthScale = _maxRenderDepth / (float)Mathf.Max(1, _maxNodeDepth);
-            var depthFromEnd = Mathf.Max(0, _maxRenderDepth - thicknessPerDepth.Depth);
+            var depthFromEnd = Mathf.Max(0, _maxRenderDepth - node.Depth);
 
             var thickness = (Mathf.Min(childDepth, depthFromEnd) * depthScale) / _thicknessDivider;
             return Mathf.Lerp(_minThickness, _maxThickness, Mathf.Clamp01(thickness));

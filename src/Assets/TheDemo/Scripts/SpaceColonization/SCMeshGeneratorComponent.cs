@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Assets.TheDemo.Scripts.General;
 using EasyButtons;
 using UnityEngine;
 
@@ -126,10 +125,10 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
             }
 
             // This overwrites the inspector depth limit with the simulated depth.
-            var currentDepth = _maxDepth;
+            var previousDepth = _maxDepth;
             _maxDepth = (int)_currentSimulationDepth;
             
-            if (currentDepth != _maxDepth)
+            if (previousDepth != _maxDepth)
             {
                 GenerateMesh();
             }

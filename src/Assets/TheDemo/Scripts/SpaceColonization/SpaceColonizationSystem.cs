@@ -74,7 +74,7 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
         /// before validation runs.
         /// </summary>
         private Func<Vector3, Vector3, Vector3> _segmentEndAdjuster;
-        private int _maxDepth = 0; // deepest brunch level in the structure
+        private int _maxDepth = 0; // deepest branch level in the structure
         /// <summary>
         /// Generation stamp for the next batch of children; it is one above the highest stamp among
         /// existing nodes.
@@ -296,7 +296,7 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
         {
             _nodes.Add(node);
 
-            // trackers for max depth and leaf nodes
+            // track the deepest level
             if (node.Depth > _maxDepth)
             {
                 _maxDepth = node.Depth;
@@ -850,7 +850,7 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
                 return false;
             }
 
-            // Build a local tangent frame around the preferred step and probe sideways/random-adjacent directions.
+            // Build a local tangent frame around the preferred step and probe evenly spaced directions around it.
             var tangent = Vector3.Cross(baseDirection, Vector3.up);
 
             if (tangent.sqrMagnitude <= 0.000001f)
