@@ -141,7 +141,7 @@ namespace Code.Demo
             var trackGroup = new Rect(DebugPosition.x, DebugPosition.y, DebugTrackSize.x, trackHeight * tracks.Count);
             var trackRect = new Rect(0, 0, DebugTrackSize.x, DebugTrackSize.y);
 
-            using (var group = new GUI.GroupScope(trackGroup))
+            using (new GUI.GroupScope(trackGroup))
             {
                 for (int i = 0; i < tracks.Count; i++)
                 {
@@ -152,7 +152,7 @@ namespace Code.Demo
                     }
 
                     var thisTrackGroup = new Rect(0, i * trackHeight, DebugTrackSize.x, DebugTrackSize.y);
-                    using (var thisGroup = new GUI.GroupScope(thisTrackGroup))
+                    using (new GUI.GroupScope(thisTrackGroup))
                     {
                         RhythmTool.TrackDrawer.Draw(track, trackRect, SongTime, SongTime + DebugLookahead);
                     }
@@ -282,8 +282,8 @@ namespace Code.Demo
                 return;
             }
 
-            // The keys are recorded before the search so a failed search is not retried every
-            // frame. A failure leaves _resolvedFromTimeline false, though, so it does run again.
+            // The keys are recorded before the search; a failure leaves _resolvedFromTimeline
+            // false, so the search runs again on the next frame.
             _resolvedForRhythmData = rhythmData;
             _resolvedForPlayableAsset = Director.playableAsset;
 

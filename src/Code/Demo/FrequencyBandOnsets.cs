@@ -190,11 +190,11 @@ namespace Code.Demo
 
             // Only the band's bins are copied. This must run after the flux sum so it compares
             // against the previous frame.
-            ArrayCopyBand(magnitude);
+            CopyBandToPreviousMagnitude(magnitude);
             return flux / (_endBin - _startBin);
         }
 
-        private void ArrayCopyBand(float[] magnitude)
+        private void CopyBandToPreviousMagnitude(float[] magnitude)
         {
             for (int i = _startBin; i < _endBin; ++i)
             {

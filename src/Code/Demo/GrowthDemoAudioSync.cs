@@ -1,12 +1,10 @@
 using System;
-using System.Runtime.CompilerServices;
 using RhythmTool;
 using UnityEngine;
 using UnityEngine.Rendering;
 
 using UnityEngine.Rendering.HighDefinition;
 using UnityEngine.VFX;
-using Object = System.Object;
 
 namespace Code.Demo
 {
@@ -127,7 +125,7 @@ namespace Code.Demo
         private void OnBassEnergy(Value energy)
         {
             // VFX frequency ranges from 0 to 6 for energy 0 to 1.
-            BloodStorm.SetFloat("Frequency", 0 + energy.value * 6);
+            BloodStorm.SetFloat("Frequency", energy.value * 6);
 
             // Clamped because the energy track may be unnormalized when the analysis options allow
             // it.
