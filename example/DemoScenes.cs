@@ -283,7 +283,7 @@ namespace Example
         /// </summary>
         public static MoverRun SetupMovers()
         {
-            var constant = AddHidden(Host.Create("Constant mover", active: false), "ConstantMover");
+            var constant = AddInternalComponent(Host.Create("Constant mover", active: false), "ConstantMover");
             Host.Set(constant, "_speed", new Vector3(1f, 0f, 2f));
             var orbit = Host.Create("Orbit mover", active: false).AddComponent<OrbitMover>();
             Host.Set(orbit, "_range", new Vector3(2f, 1f, 2f), "_speed", new Vector3(1f, 1f, 1f), "_orbitOrigin", new Vector3(0f, 1f, 0f));
@@ -344,7 +344,7 @@ namespace Example
             Console.WriteLine($"RotationDistortion (0..90 deg about y over radius 4) of x = 1, 2, 4, 8: {string.Join(" ", run.Distorted.Select(Host.V))}");
         }
 
-        private static Component AddHidden(GameObject go, string name) =>
+        private static Component AddInternalComponent(GameObject go, string name) =>
             go.AddComponent(typeof(MeshSaver).Assembly.GetType("Assets.TheDemo.Scripts.General." + name));
 
         #endregion
@@ -386,7 +386,7 @@ namespace Example
             }
 
             bool cursor = Cursor.visible;
-            AddHidden(Host.Create("Kill"), "OnStartKillApplication");
+            AddInternalComponent(Host.Create("Kill"), "OnStartKillApplication");
             int ran = EngineLoop.Run(5);
             return new AppRun(cursor, scale, scaleAt50, alphas[0].ToArray(), alphas[1].ToArray(), images[2].color.a, EngineLoop.QuitRequested, ran);
         }

@@ -63,7 +63,7 @@ namespace Tests
             AudioScenes.SyncScene scene = AudioScenes.BuildSync(data);
             scene.Volume.profile.TryGet(out Bloom bloom);
             scene.Volume.profile.TryGet(out Exposure exposure);
-            scene.Volume.profile.TryGet(out ColorAdjustments color);
+            scene.Volume.profile.TryGet(out ColorAdjustments colorAdjustments);
             scene.Volume.profile.TryGet(out ChromaticAberration chromatic);
             void PlayTo(float song)
             {
@@ -78,9 +78,9 @@ namespace Tests
             PlayTo(25.5f);
             Near(new[] { 0.9f, 0.4f }, bloom.intensity.value, chromatic.intensity.value);
             PlayTo(36.5f);
-            Near(new[] { 3f, 70f }, exposure.compensation.value, color.contrast.value);
+            Near(new[] { 3f, 70f }, exposure.compensation.value, colorAdjustments.contrast.value);
             PlayTo(55.5f);
-            Near(new[] { 0.4f, 0f, 70f }, bloom.intensity.value, exposure.compensation.value, color.contrast.value);
+            Near(new[] { 0.4f, 0f, 70f }, bloom.intensity.value, exposure.compensation.value, colorAdjustments.contrast.value);
         }
 
         [Fact]

@@ -102,8 +102,7 @@ namespace Tests
         [Fact]
         public void ExporterWithoutAGraphChangesNothing()
         {
-            GameObject gameObject = Host.Create("Exporter");
-            var emptyProvider = gameObject.AddComponent<ProceduralStructureAssetGraphProviderComponent>();
+            var emptyProvider = Host.Create("Exporter").AddComponent<ProceduralStructureAssetGraphProviderComponent>();
             var exporter = Host.Create("Lone").AddComponent<ProceduralStructureAssetExporterComponent>();
             var assigned = ScriptableObject.CreateInstance<ProceduralStructureAsset>();
             exporter.Configure(null, assigned, "Assets/Generated/Never.asset");

@@ -64,21 +64,21 @@ namespace Tests
             ProceduralBranchGraph graph = ForkTree();
             ProceduralStructureBaker.BakeBranchGraph(graph, 0.1f, 0.5f);
             ProceduralBranchMeshBakeData meshData = ProceduralStructureBaker.BakeBranchMeshData(graph);
-            List<ProceduralBranchNode> n = graph.Nodes;
+            List<ProceduralBranchNode> nodes = graph.Nodes;
 
             Assert.Equal(5, graph.Edges.Count);
-            Assert.All(graph.Edges, e => Assert.Equal(e.StartNodeIndex, n[e.EndNodeIndex].ParentIndex));
-            Assert.Equal(new[] { 4, 2, 3, 3, 1, 0 }, n.Select(x => x.DepthFromRoot));
-            Assert.Equal(new[] { 0, 2, 0, 1, 3, 4 }, n.Select(x => x.DepthToLeaf));
-            Assert.Equal(new[] { 1f, 4f, 1f, 2f, 5f, 6f }, n.Select(x => x.SubtreeMass));
-            Assert.Equal(new[] { 1f, 2f, 1f, 1f, 2f, 2f }, n.Select(x => x.SupportedDemand));
-            Assert.Equal(new[] { 2, 3 }, n[1].ChildIndices);
+            Assert.All(graph.Edges, e => Assert.Equal(e.StartNodeIndex, nodes[e.EndNodeIndex].ParentIndex));
+            Assert.Equal(new[] { 4, 2, 3, 3, 1, 0 }, nodes.Select(x => x.DepthFromRoot));
+            Assert.Equal(new[] { 0, 2, 0, 1, 3, 4 }, nodes.Select(x => x.DepthToLeaf));
+            Assert.Equal(new[] { 1f, 4f, 1f, 2f, 5f, 6f }, nodes.Select(x => x.SubtreeMass));
+            Assert.Equal(new[] { 1f, 2f, 1f, 1f, 2f, 2f }, nodes.Select(x => x.SupportedDemand));
+            Assert.Equal(new[] { 2, 3 }, nodes[1].ChildIndices);
 
             // The trunk is the thickest, the twigs the thinnest, and no child is thicker than its
             // parent.
-            Assert.Equal(0.5f, n[5].StructuralRadius, 5);
-            Assert.Equal(0.1f, n[0].StructuralRadius, 5);
-            Assert.All(graph.Edges, e => Assert.True(n[e.StartNodeIndex].StructuralRadius >= n[e.EndNodeIndex].StructuralRadius));
+            Assert.Equal(0.5f, nodes[5].StructuralRadius, 5);
+            Assert.Equal(0.1f, nodes[0].StructuralRadius, 5);
+            Assert.All(graph.Edges, e => Assert.True(nodes[e.StartNodeIndex].StructuralRadius >= nodes[e.EndNodeIndex].StructuralRadius));
 
             Assert.Equal(
                 new[]
@@ -89,7 +89,7 @@ namespace Tests
                 },
                 meshData.Nodes.Select(x => x.TopologyKind));
 
-            foreach (ProceduralBranchNode node in n)
+            foreach (ProceduralBranchNode node in nodes)
             {
                 Assert.Equal(1f, node.Tangent.magnitude, 4);
                 Assert.True(Vector3.Distance(node.Rotation * Vector3.forward, node.Tangent) < 0.001f);
